@@ -19,6 +19,20 @@ namespace tsAccounting
         internal FRACTION_TYPE fractionType { get; set; }
     }
 
+    enum TAX_TYPE
+    {
+        EXT,
+        INC,
+        EXE
+    }
+
+    enum FRACTION_TYPE
+    {
+        ROUND,
+        DOWN,
+        UP
+    }
+
     public static class JsonUtility
     {
         public static string Serialize(object graph)

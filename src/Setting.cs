@@ -16,6 +16,15 @@ namespace tsAccounting
         internal DigitalSeal digitalSeal;
         internal Encription encription;
     }
+    internal class Envelope
+    {
+    }
+    internal class DigitalSeal
+    {
+    }
+    internal class Encription
+    {
+    }
     internal class AggregateFilter
     {
         internal bool[] company;
