@@ -164,11 +164,11 @@ namespace tsAccounting
 
             public double getTax()
             {
-                double tax = getSubTotal() * ((int)this.tax.taxType == 0 ? this.tax.taxRate / 100 : 0);
+                double tax = (double)((decimal)getSubTotal() * ((int)this.tax.taxType == 0 ? (decimal)this.tax.taxRate / 100 : 0));
                 switch (this.tax.fractionType)
                 {
                     case FRACTION_TYPE.ROUND:
-                        tax = (float)Math.Round(tax);
+                        tax = (float)Math.Round(tax, MidpointRounding.AwayFromZero);
                         break;
                     case FRACTION_TYPE.DOWN:
                         tax = (float)Math.Floor(tax);
