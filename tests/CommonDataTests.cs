@@ -34,9 +34,10 @@ namespace tsAccounting
             data.about.postalCode = "100-0001";
             data.about.tel = "03-0000-0000";
             data.suppliers.Add(new CommonData.SUPPLIERS { companyName = "第一商事", registDate = new DateTime(2026, 1, 5) });
-            CommonData.SUPPLIERS supplier = new CommonData.SUPPLIERS { companyName = "第二工業", person = "山田", memo = "月末締め" };
+            CommonData.SUPPLIERS supplier = new CommonData.SUPPLIERS { companyName = "第二工業", registDate = new DateTime(2026, 3, 1), person = "山田", memo = "月末締め" };
             CommonData.TRANSACTION transaction = new CommonData.TRANSACTION
             {
+                registDate = new DateTime(2026, 4, 1),
                 serialNo = "A-001",
                 subject = "保守作業",
                 memo = "備考",
