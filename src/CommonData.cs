@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
@@ -168,13 +169,13 @@ namespace tsAccounting
                 switch (this.tax.fractionType)
                 {
                     case FRACTION_TYPE.ROUND:
-                        tax = (float)Math.Round(tax, MidpointRounding.AwayFromZero);
+                        tax = Math.Round(tax, MidpointRounding.AwayFromZero);
                         break;
                     case FRACTION_TYPE.DOWN:
-                        tax = (float)Math.Floor(tax);
+                        tax = Math.Floor(tax);
                         break;
                     case FRACTION_TYPE.UP:
-                        tax = (float)Math.Ceiling(tax);
+                        tax = Math.Ceiling(tax);
                         break;
                 }
                 return tax;
@@ -225,20 +226,23 @@ namespace tsAccounting
                     string header = sr.ReadLine();
                     if (header == HEADER)
                     {
-                        about = JsonUtility.Deserialize<ABOUT>(sr.ReadLine());
+                        ABOUT newAbout = JsonUtility.Deserialize<ABOUT>(sr.ReadLine());
                         suppliers = JsonUtility.Deserialize<List<SUPPLIERS>>(sr.ReadLine());
+                        about = newAbout;
                     }
                     else if (header == HEADER_ENC)
                     {
                         using (StreamReader sr2 = new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes(decode(sr.ReadToEnd(), password))), Encoding.UTF8))
                         {
-                            about = JsonUtility.Deserialize<ABOUT>(sr2.ReadLine());
+                            ABOUT newAbout = JsonUtility.Deserialize<ABOUT>(sr2.ReadLine());
                             suppliers = JsonUtility.Deserialize<List<SUPPLIERS>>(sr2.ReadLine());
+                            about = newAbout;
                         }
                     }
                     else
                     {
                         MessageBox.Show("請求書データファイルではありません\n読み込みを中止します", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        return false;
                     }
                 }
                 return true;
@@ -289,7 +293,7 @@ namespace tsAccounting
                 AES.Mode = CipherMode.CBC;
                 AES.Padding = PaddingMode.PKCS7;
                 AES.IV = Encoding.UTF8.GetBytes(AES_IV);
-                AES.Key = Encoding.UTF8.GetBytes(createLongKey(password));
+                AES.Key = Encoding.UTF8.GetBytes(createLongKey(password)).Take(32).ToArray();
                 ICryptoTransform encryptor = AES.CreateEncryptor(AES.Key, AES.IV);
                 byte[] encrypted;
 
@@ -319,7 +323,7 @@ namespace tsAccounting
                 AES.Mode = CipherMode.CBC;
                 AES.Padding = PaddingMode.PKCS7;
                 AES.IV = Encoding.UTF8.GetBytes(AES_IV);
-                AES.Key = Encoding.UTF8.GetBytes(createLongKey(password));
+                AES.Key = Encoding.UTF8.GetBytes(createLongKey(password)).Take(32).ToArray();
                 ICryptoTransform decryptor = AES.CreateDecryptor(AES.Key, AES.IV);
                 String plane = string.Empty;
                 using (MemoryStream mStream = new MemoryStream(Convert.FromBase64String(data)))

@@ -107,6 +107,11 @@ namespace tsAccounting
             Assert.False(result);
             Assert.Same(about, other.about);
             Assert.Empty(other.suppliers);
+
+            Assert.Null(dismissed(() => result = sample().writeFile(file, true, "合言葉")));
+            Assert.True(result);
+            Assert.True(read.readFile(file, "合言葉"));
+            Assert.True(read.equals(sample()));
         }
 
         [Fact]
@@ -118,7 +123,7 @@ namespace tsAccounting
             CommonData.ABOUT about = data.about;
             bool result = false;
             Assert.Equal("Warning", dismissed(() => result = data.readFile(file, null)));
-            Assert.True(result);
+            Assert.False(result);
             Assert.Same(about, data.about);
             Assert.Equal(2, data.suppliers.Count);
 

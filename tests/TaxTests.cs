@@ -27,6 +27,7 @@ namespace tsAccounting
             check(TAX_TYPE.EXT, 10, FRACTION_TYPE.UP, 1001, 101);
             check(TAX_TYPE.EXT, 10, FRACTION_TYPE.ROUND, 1005, 101);
             check(TAX_TYPE.EXT, 10, FRACTION_TYPE.ROUND, 1004, 100);
+            check(TAX_TYPE.EXT, 10, FRACTION_TYPE.DOWN, 200000010, 20000001);
             check(TAX_TYPE.INC, 10, FRACTION_TYPE.UP, 1001, 0);
             check(TAX_TYPE.EXE, 10, FRACTION_TYPE.UP, 1001, 0);
         }
