@@ -165,7 +165,7 @@ namespace tsAccounting
 
             public double getTax()
             {
-                double tax = (double)((decimal)getSubTotal() * ((int)this.tax.taxType == 0 ? (decimal)this.tax.taxRate / 100 : 0));
+                double tax = (double)((decimal)getSubTotal() * (this.tax.taxType == TAX_TYPE.EXT ? (decimal)this.tax.taxRate / 100 : 0));
                 switch (this.tax.fractionType)
                 {
                     case FRACTION_TYPE.ROUND:
