@@ -342,8 +342,7 @@ namespace tsAccounting
 
         private string createLongKey(string password)
         {
-            string str = (password + "9Fxr1L9JQ2BYgCYGhf40CZ7YpWRqVuQD").Substring(0, 32);
-            return str;
+            return (password + "9Fxr1L9JQ2BYgCYGhf40CZ7YpWRqVuQD").Substring(0, 32);
         }
 
         public CommonData clone()
