@@ -325,18 +325,18 @@ namespace tsAccounting
                 AES.IV = Encoding.UTF8.GetBytes(AES_IV);
                 AES.Key = Encoding.UTF8.GetBytes(createLongKey(password)).Take(32).ToArray();
                 ICryptoTransform decryptor = AES.CreateDecryptor(AES.Key, AES.IV);
-                String plane = string.Empty;
+                string plain = string.Empty;
                 using (MemoryStream mStream = new MemoryStream(Convert.FromBase64String(data)))
                 {
                     using (CryptoStream ctStream = new CryptoStream(mStream, decryptor, CryptoStreamMode.Read))
                     {
-                        using (StreamReader sw = new StreamReader(ctStream))
+                        using (StreamReader sr = new StreamReader(ctStream))
                         {
-                            plane = sw.ReadToEnd();
+                            plain = sr.ReadToEnd();
                         }
                     }
                 }
-                return plane;
+                return plain;
             }
         }
 
